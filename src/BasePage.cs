@@ -49,7 +49,8 @@ public static class Utils {
 
     private static (List<TreeDto>, List<TreeDto>) Tree(IEnumerable<TreeDto> parents, IEnumerable<TreeDto> children) {
         var parentList = parents.ToList();
-        return (parentList, parentList.SelectMany(parent => new[] { parent }.Concat(children.Where(child => child.ParentId == parent.Id))).ToList());
+        var childList = children.ToList();
+        return (parentList, parentList.SelectMany(parent => new[] { parent }.Concat(childList.Where(child => child.ParentId == parent.Id))).ToList());
     }
 
     private static TreeDto Node(Enums.TreeChildType type, object id, string parentId, object name, object number = null) =>
