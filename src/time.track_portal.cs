@@ -128,7 +128,7 @@ public class BasePageExtended : BasePage {
         };
         
         // Only text columns with a name in the mapping get a caption; other columns keep theirs.
-        foreach (GridViewDataTextColumn column in gridView.Columns.OfType<GridViewDataTextColumn>()) {
+        foreach (var column in gridView.Columns.OfType<GridViewDataTextColumn>()) {
             if (columnMappings.TryGetValue(column.Name, out string caption)) {
                 column.Caption = caption;
                 
@@ -142,7 +142,7 @@ public class BasePageExtended : BasePage {
         }
         
         // Handle special date column
-        foreach (GridViewDataDateColumn dateColumn in gridView.Columns.OfType<GridViewDataDateColumn>()) {
+        foreach (var dateColumn in gridView.Columns.OfType<GridViewDataDateColumn>()) {
             if (dateColumn.Name == "dateBirth") {
                 dateColumn.Caption = time.track.logic.Resources.Localization.Resx.Birthdate;
             }
